@@ -2,7 +2,6 @@ using ContextMenuWebAPI.Models;
 using MFiles.VAF;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.AdminConfigurations;
-using MFiles.VAF.Configuration.JsonAdaptor;
 using MFiles.VAF.Configuration.Logging;
 using MFiles.VAF.Configuration.Logging.NLog;
 using MFiles.VAF.Extensions;

@@ -1,7 +1,5 @@
 namespace ContextMenuVaultApp
 {
-    using Laminin.Security;
-    using MFiles.VAF.Core;
     using System;
     using System.Runtime.Serialization;
 
