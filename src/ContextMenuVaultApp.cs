@@ -1,3 +1,4 @@
+using ContextMenuVaultApp.src;
 using ContextMenuWebAPI.Models;
 using MFiles.VAF;
 using MFiles.VAF.Configuration;
@@ -12,14 +13,150 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Web;
+using System.Xml.Serialization;
 using Vault = MFilesAPI.Vault;
 
 namespace ContextMenuVaultApp
 {
+	/// <summary>
+	/// The entry point for this Vault Application Framework application.
+	/// </summary>
+	public class VaultApplication
+		: ConfigurableVaultApplicationBase<MyConfiguration>
+	{
+		private const string QueueId = "ContextMenuVaultApp.VaultApplication";
+
+		private const string TaskTypePerformAction = "PerformAction";
+
+		private static readonly ILogger Logger = LogManager.GetLogger(typeof(VaultApplication));
+
+		private readonly ConnectionConfiguration connectionConfiguration = new ConnectionConfiguration();
+
+		/// <summary>
+		/// The connection string that the actions run with.
+		/// </summary>
+		public string ConnectionString { get; private set; }
+
+		/// <summary>
+		/// Whether the connection string came from the Web API.
+		/// </summary>
+		public bool IsWebAPI { get; private set; }
+
+		/// <summary>
+		/// The queue of the asynchronous actions, as QueueSettings configure it.
+		/// </summary>
+		public TaskProcessorBase<CustomDirective> TaskProcessor { get; private set; }
+
+		protected override NLogLogManager GetLogManager()
+		{
+			return new MyLogManager();
+		}
+
+		protected override void StartApplication()
+		{
+			ConnectionString = connectionConfiguration.GetConnectionString(Configuration);
+			IsWebAPI = !string.IsNullOrEmpty(Configuration.WebApiDetails?.ApiURL);
+			if (IsWebAPI && ContextMenuService.GetToken(connectionConfiguration.GetApiCredentials(Configuration)) == null)
+				ReportError($"Web API login failed: {ContextMenuService.ApiUrl}");
+			if (string.IsNullOrEmpty(ConnectionString))
+				ReportError("No connection string: check the Web API or database details");
+
+			TaskProcessor = Configuration.IsConcurrentQueueConfigured()
+				? (TaskProcessorBase<CustomDirective>)new ConcurrentTaskProcessor<CustomDirective>(QueueId, TaskTypePerformAction, ProcessTask, Configuration.GetMaxConcurrency(), Configuration.GetTaskPollInterval())
+				: new SequentialTaskProcessor<CustomDirective>(QueueId, TaskTypePerformAction, ProcessTask, Configuration.GetTaskPollInterval());
+		}
+
+		protected override IEnumerable<ValidationFinding> CustomValidation(Vault vault, MyConfiguration config)
+		{
+			var findings = new List<ValidationFinding>(base.CustomValidation(vault, config));
+			findings.AddRange(config.GetValidationFindings());
+			return findings;
+		}
+
+		/// <summary>
+		/// Returns the context menu's items as a JSON table.
+		/// </summary>
+		[VaultExtensionMethod("ContextMenu.GetContextMenu")]
+		private string GetContextMenu(EventHandlerEnvironment env)
+		{
+			return JsonConvert.SerializeObject(ContextMenuService.GetContextMenu("spMFGetContextMenu"));
+		}
+
+		/// <summary>
+		/// Performs the context menu item in the input, an ActionItems in JSON.
+		/// </summary>
+		[VaultExtensionMethod("ContextMenu.PerformAction")]
+		private string PerformAction(EventHandlerEnvironment env)
+		{
+			var actionItems = JsonConvert.DeserializeObject<ActionItems>(env.Input);
+			var actionType = (Enum.Actions)actionItems.ContextMenu.ActionType;
+			if (actionType == Enum.Actions.WebURL)
+				return actionItems.ContextMenu.Action;
+
+			actionItems.CurrentUserId = env.CurrentUserID;
+			actionItems.ConnectionString = ConnectionString;
+			actionItems.IsWebAPI = IsWebAPI;
+			actionItems.ProcessBatch_Id = ContextMenuService.GetProcessBatch_Id(actionItems);
+			ContextMenuService.UpdateContextMenu(actionItems.CurrentUserId, actionItems.ContextMenu.Id);
+
+			string result;
+			if (actionItems.ContextMenu.ISAsync)
+			{
+				TaskProcessor.AddTask(new CustomDirective(actionItems, new TaskDetailLog()) { DisplayName = actionItems.ContextMenu.ActionName });
+				result = $"{actionItems.ContextMenu.ActionName} is queued";
+			}
+			else if (actionType == Enum.Actions.NoContextFromMenu || actionType == Enum.Actions.NoContextFromEvent)
+				result = ContextMenuService.PerformAction(actionItems.ContextMenu.Action, ConnectionString, actionItems.ContextMenu.Id, actionItems.ProcessBatch_Id);
+			else
+				result = ContextMenuService.PerformAction(actionItems, new TaskDetailLog());
+
+			if (string.IsNullOrEmpty(result))
+				ReportError($"{actionItems.ContextMenu.ActionName} failed");
+			return result;
+		}
+
+		/// <summary>
+		/// Runs a queued action.
+		/// </summary>
+		private void ProcessTask(TaskProcessorJob<CustomDirective> job)
+		{
+			var directive = job.Directive;
+			directive.ObjTaskDetailLog.Task = new Task { TaskID = job.TaskId, TaskType = job.TaskType, TaskQueue = job.QueueId };
+			if (string.IsNullOrEmpty(ContextMenuService.PerformAction(directive.ObjActionItem, directive.ObjTaskDetailLog)))
+				ReportError($"{directive.DisplayName} failed in the queue");
+		}
+
+		/// <summary>
+		/// Shows the help items and the recent errors.
+		/// </summary>
+		public override string GetDashboardContent()
+		{
+			XMLDashboard.DashBoardDetails dashboard;
+			using (var stream = typeof(VaultApplication).Assembly.GetManifestResourceStream("XMLDashboard.xml"))
+				dashboard = (XMLDashboard.DashBoardDetails)new XmlSerializer(typeof(XMLDashboard.DashBoardDetails)).Deserialize(stream);
+
+			var html = new StringBuilder("<h2>Context Menu</h2><ul>");
+			foreach (var item in dashboard.List)
+				html.Append($"<li><a href=\"{HttpUtility.HtmlAttributeEncode(item.HelpLink)}\">{HttpUtility.HtmlEncode(item.Title)}</a>: {HttpUtility.HtmlEncode(item.Description)}<br/>{HttpUtility.HtmlEncode(item.Helptext)}</li>");
+			html.Append("</ul><h3>Errors</h3><ul>");
+			foreach (var error in SysErrorLog.lstErrorLogs.OrderByDescending(e => e.Key))
+				html.Append($"<li>{error.Key:yyyy-MM-dd HH:mm:ss} {HttpUtility.HtmlEncode(error.Value)}</li>");
+			return html.Append("</ul>").ToString();
+		}
+
+		private static void ReportError(string message)
+		{
+			Logger?.Error(message);
+			SysErrorLog.ReportEventLogToConfigurator(message);
+		}
+	}
+
 	/// <summary>
 	/// Defines a log manager that creates an NLog-based logger.
 	/// </summary>

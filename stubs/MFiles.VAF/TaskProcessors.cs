@@ -29,7 +29,7 @@ namespace MFiles.VAF.MultiserverMode
 	public abstract class TaskProcessorBase<TDirective>
 		where TDirective : TaskDirectiveWithDisplayName
 	{
-		private static readonly ILogger logger = LogManager.GetLogger(typeof(TaskProcessorBase<TDirective>));
+		private static readonly ILogger logger = LogManager.GetLogger(typeof(TaskProcessorBase<>));
 
 		private readonly Queue<TaskProcessorJob<TDirective>> pending = new Queue<TaskProcessorJob<TDirective>>();
 
