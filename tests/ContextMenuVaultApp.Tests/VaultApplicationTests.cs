@@ -50,6 +50,18 @@ namespace ContextMenuVaultApp.Tests
 		}
 
 		[Fact]
+		public void Start_WithDatabaseDetailsOnly_BuildsTheConnectionStringWithoutLoggingIn()
+		{
+			var application = new VaultApplication();
+			application.StartOperations(new Vault(), new MyConfiguration { ConnectionString = new ConnectionString { ServerName = "localhost", DatabaseName = "MFSQL", Username = "mfsql", Password = "mfsql-db" } });
+
+			Assert.Equal(ConnectionString, application.ConnectionString);
+			Assert.False(application.IsWebAPI);
+			Assert.Null(ContextMenuService.JWTToken);
+			Assert.Empty(SysErrorLog.lstErrorLogs);
+		}
+
+		[Fact]
 		public void Start_WithAWrongApiPassword_ReportsTheFailedLoginOnTheDashboard()
 		{
 			Assert.Contains("Web API login failed", Start("wrong").GetDashboardContent());
