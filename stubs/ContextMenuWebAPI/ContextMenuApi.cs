@@ -90,14 +90,14 @@ namespace ContextMenuWebAPI
 		}
 
 		/// <summary>
-		/// The query's parameters, each value as the query gives it: a connection string keeps its '=' and ';'.
+		/// The query's parameters, decoded as a web server does ('+' is a space): a connection string keeps its '=' and ';'.
 		/// </summary>
 		private static Dictionary<string, string> Query(string rawUrl)
 		{
 			var query = rawUrl.Contains("?") ? rawUrl.Substring(rawUrl.IndexOf('?') + 1) : "";
 			return query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
 				.Select(pair => pair.Split(new[] { '=' }, 2))
-				.ToDictionary(pair => Uri.UnescapeDataString(pair[0]), pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : "");
+				.ToDictionary(pair => WebUtility.UrlDecode(pair[0]), pair => pair.Length > 1 ? WebUtility.UrlDecode(pair[1]) : "");
 		}
 
 		private (int, object) Route(string route, Dictionary<string, string> query, string input, string authorization)

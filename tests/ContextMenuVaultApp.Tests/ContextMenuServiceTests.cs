@@ -20,6 +20,14 @@ namespace ContextMenuVaultApp.Tests
 		}
 
 		[Fact]
+		public void UpdateContextMenu_ReturnsWhetherTheWebApiUpdatedTheItem()
+		{
+			LogIn();
+			Assert.True(ContextMenuService.UpdateContextMenu(5, 1));
+			Assert.False(ContextMenuService.UpdateContextMenu(5, 99));
+		}
+
+		[Fact]
 		public void ExecuteProcedureWithoutParam_ReturnsTheBatchDetailsRecordedBefore()
 		{
 			LogIn();

@@ -53,7 +53,7 @@ namespace ContextMenuVaultApp.Tests
 		public void Start_WithDatabaseDetailsOnly_BuildsTheConnectionStringWithoutLoggingIn()
 		{
 			var application = new VaultApplication();
-			application.StartOperations(new Vault(), new MyConfiguration { ConnectionString = new ConnectionString { ServerName = "localhost", DatabaseName = "MFSQL", Username = "mfsql", Password = "mfsql-db" } });
+			application.StartOperations(new Vault(), new MyConfiguration { ConnectionString = new ConnectionString { ServerName = "localhost", DatabaseName = "MFSQL", Username = "mfsql", Password = "mfsql&db+1" } });
 
 			Assert.Equal(ConnectionString, application.ConnectionString);
 			Assert.False(application.IsWebAPI);

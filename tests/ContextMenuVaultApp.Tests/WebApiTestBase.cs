@@ -11,7 +11,7 @@ namespace ContextMenuVaultApp.Tests
 	/// </summary>
 	public abstract class WebApiTestBase : IDisposable
 	{
-		protected const string ConnectionString = "Server=localhost;Database=MFSQL;User Id=mfsql;Password=mfsql-db;Trusted_Connection=False;";
+		protected const string ConnectionString = "Server=localhost;Database=MFSQL;User Id=mfsql;Password=mfsql&db+1;Trusted_Connection=False;";
 
 		private readonly ContextMenuApi api = new ContextMenuApi(ContextMenuApi.DefaultDataFile);
 

@@ -490,7 +490,7 @@ namespace ContextMenuVaultApp.src
                     objLogModel.LogType = LogType.WARNING;
                     Task.Run(() => { objLog.Log(objLogModel); });
                 }
-                return false;
+                return response.IsSuccessStatusCode;
             }
             catch (Exception ex)
             {

@@ -58,7 +58,7 @@ namespace ContextMenuVaultApp
         {
             try
             {
-                var request = CallApi("Get", $"api/ContextMenu/PerformAction?Action={Action.Trim()}&connectionString={connectionString}&ID={ID.ToString()}&ProcessBatch_ID={processBatch_Id.ToString()}");
+                var request = CallApi("Get", $"api/ContextMenu/PerformAction?Action={Uri.EscapeDataString(Action.Trim())}&connectionString={Uri.EscapeDataString(connectionString)}&ID={ID.ToString()}&ProcessBatch_ID={processBatch_Id.ToString()}");
                 var response = client.SendAsync(request).GetAwaiter().GetResult();
                 if (response.IsSuccessStatusCode)
                 {
@@ -91,7 +91,7 @@ namespace ContextMenuVaultApp
                 var response = client.SendAsync(request).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
                 logger?.Debug($"Web API UpdateContextMenu performed successfully for ID: {ID} by UserID: {CurrentUserID}");
-                return false;
+                return true;
             }
             catch (Exception e)
             {
