@@ -1,7 +1,5 @@
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
-using System.Collections.Generic;
-using System.Xml.Serialization;
 
 namespace ContextMenuVaultApp
 {
@@ -22,34 +20,5 @@ namespace ContextMenuVaultApp
         [JsonConfEditor(HelpText = "Required for on-premise and M-Files Cloud installations", Label = "Api Password")]
         [Security(ChangeBy = MFiles.VAF.Configuration.SecurityAttribute.UserLevel.structure, IsPassword = true)]
         public string ApiPassword { get; set; }
-    }
-
-
-
-    public class XMLDashboard
-    {
-        [XmlRoot(Namespace = "", IsNullable = false, ElementName = "XMLDashboard")]
-        [XmlType(AnonymousType = true)]
-        public class DashBoardDetails
-        {
-            [XmlElement("DashboardItem")]
-            public List<DashboardItem> List { get; set; }
-        }
-
-        [XmlRoot(ElementName = "DashboardItem")]
-        public class DashboardItem
-        {
-            [XmlElement(ElementName = "Title")]
-            public string Title { get; set; }
-
-            [XmlElement(ElementName = "Description")]
-            public string Description { get; set; }
-
-            [XmlElement(ElementName = "HelpLink")]
-            public string HelpLink { get; set; }
-
-            [XmlElement(ElementName = "Helptext")]
-            public string Helptext { get; set; }
-        }
     }
 }
