@@ -214,9 +214,7 @@ namespace ContextMenuVaultApp
 
 		public bool IsConcurrentQueueConfigured()
 		{
-			int actualConcurrency = GetMaxConcurrency();
-
-			return QueueSettings != null && actualConcurrency > 1;
+			return QueueSettings != null && GetMaxConcurrency() > 1;
 		}
 
 		public int GetMaxConcurrency()
@@ -270,7 +268,7 @@ namespace ContextMenuVaultApp
 
 			if (QueueSettings.MaxConcurrency.Value < 1 || QueueSettings.MaxConcurrency.Value > QueueSettings.MaxAllowedConcurrency)
 			{
-				findings.Add(ToValidationFindingError(QueueSettings.MaximumQueueConcurrencyLabel, $"{QueueSettings.MaximumQueueConcurrencyLabel} value is not in the allowed range: {1}-{QueueSettings.MaxAllowedConcurrency}."));
+				findings.Add(ToValidationFindingError(QueueSettings.MaximumQueueConcurrencyLabel, $"{QueueSettings.MaximumQueueConcurrencyLabel} value is not in the allowed range: 1-{QueueSettings.MaxAllowedConcurrency}."));
 			}
 		}
 

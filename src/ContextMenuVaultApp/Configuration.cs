@@ -35,9 +35,7 @@ namespace ContextMenuVaultApp
 
         public bool IsConcurrentQueueConfigured()
         {
-            var maximumQueueConcurrency = GetMaxConcurrency();
-
-            return QueueSettings != null && maximumQueueConcurrency > 1;
+            return QueueSettings != null && GetMaxConcurrency() > 1;
         }
 
         public int GetMaxConcurrency()
@@ -74,18 +72,15 @@ namespace ContextMenuVaultApp
             if (string.IsNullOrWhiteSpace(QueueSettings.TaskPollIntervalInTimeSpanFormat))
                 return;
 
-            var isValidTimeSpan = System.TimeSpan.TryParse(QueueSettings.TaskPollIntervalInTimeSpanFormat, out System.TimeSpan taskPollInterval);
-
-            if (!isValidTimeSpan)
+            if (!System.TimeSpan.TryParse(QueueSettings.TaskPollIntervalInTimeSpanFormat, out System.TimeSpan taskPollInterval))
             {
-                findings.Add(ToValidationFindingError("Queue Polling Interval", $"Queue Polling Interval: {QueueSettings.TaskPollIntervalInTimeSpanFormat} is not a valid timespan value. Format required: (hh:mm:ss.fff)"));
+                findings.Add(ToValidationFindingError(QueueSettings.QueuePollingIntervalLabel, $"{QueueSettings.QueuePollingIntervalLabel}: {QueueSettings.TaskPollIntervalInTimeSpanFormat} is not a valid timespan value. Format required: (hh:mm:ss.fff)"));
                 return;
             }
 
             if (taskPollInterval < QueueSettings.AllowedMinimumPollInterval || taskPollInterval > QueueSettings.AllowedMaximumPollInterval)
             {
-                findings.Add(ToValidationFindingError("Queue Polling Interval", $"{"Queue Polling Interval"} is not in the allowed range: {QueueSettings.AllowedMinimumPollInterval}-{QueueSettings.AllowedMaximumPollInterval}."));
-                return;
+                findings.Add(ToValidationFindingError(QueueSettings.QueuePollingIntervalLabel, $"{QueueSettings.QueuePollingIntervalLabel} is not in the allowed range: {QueueSettings.AllowedMinimumPollInterval}-{QueueSettings.AllowedMaximumPollInterval}."));
             }
         }
 
@@ -94,9 +89,9 @@ namespace ContextMenuVaultApp
             if (!QueueSettings.MaxConcurrency.HasValue)
                 return;
 
-            if (QueueSettings.MaxConcurrency.Value < 1 || QueueSettings.MaxConcurrency.Value > 100)
+            if (QueueSettings.MaxConcurrency.Value < 1 || QueueSettings.MaxConcurrency.Value > QueueSettings.MaxAllowedConcurrency)
             {
-                findings.Add(ToValidationFindingError("Maximum Queue Concurrency", $"{"Maximum Queue Concurrency"} value is not in the allowed range: {1}-{100}."));
+                findings.Add(ToValidationFindingError(QueueSettings.MaximumQueueConcurrencyLabel, $"{QueueSettings.MaximumQueueConcurrencyLabel} value is not in the allowed range: 1-{QueueSettings.MaxAllowedConcurrency}."));
             }
         }
 
