@@ -15,21 +15,21 @@ namespace ContextMenuVaultApp
         /// Gets the connection string.
         /// </summary>
         /// <returns></returns>
-        public string GetConnectionString(MyConfiguration vaultBase)
+        public string GetConnectionString(MyConfiguration configuration)
         {
             string ret = string.Empty;
             try
             {
-                if (vaultBase.WebApiDetails != null && !string.IsNullOrEmpty(vaultBase.WebApiDetails.ApiURL))
+                if (configuration.WebApiDetails != null && !string.IsNullOrEmpty(configuration.WebApiDetails.ApiURL))
                 {
-                    ContextMenuService.ApiUrl = vaultBase.WebApiDetails.ApiURL + (vaultBase.WebApiDetails.ApiURL.EndsWith("/") ? "" : "/");
+                    ContextMenuService.ApiUrl = configuration.WebApiDetails.ApiURL + (configuration.WebApiDetails.ApiURL.EndsWith("/") ? "" : "/");
                     ret = ContextMenuService.GetConnectionString();
                     Logger?.Debug($"Connecting using WebService:{ContextMenuService.ApiUrl}");
                 }
                 else //IF WebAPI is not mentioned in config
                 {
-                    ret = "Server=" + vaultBase.ConnectionString.ServerName + ";Database=" + vaultBase.ConnectionString.DatabaseName + ";User Id=" + vaultBase.ConnectionString.Username + ";Password=" + vaultBase.ConnectionString.Password + ";Trusted_Connection=False;";
-                    Logger?.Debug($"Connecting using Database, {vaultBase.ConnectionString.DatabaseName}");
+                    ret = "Server=" + configuration.ConnectionString.ServerName + ";Database=" + configuration.ConnectionString.DatabaseName + ";User Id=" + configuration.ConnectionString.Username + ";Password=" + configuration.ConnectionString.Password + ";Trusted_Connection=False;";
+                    Logger?.Debug($"Connecting using Database, {configuration.ConnectionString.DatabaseName}");
                 }
             }
             catch (Exception ex)
@@ -44,16 +44,15 @@ namespace ContextMenuVaultApp
         /// Gets the API credentials.
         /// </summary>
         /// <returns></returns>
-        public LoginModel GetApiCredentials(MyConfiguration vaultBase)
+        public LoginModel GetApiCredentials(MyConfiguration configuration)
         {
             try
             {
-                LoginModel ret = new LoginModel
+                return new LoginModel
                 {
-                    UserName = vaultBase.WebApiDetails.ApiUsername,
-                    Password = vaultBase.WebApiDetails.ApiPassword
+                    UserName = configuration.WebApiDetails.ApiUsername,
+                    Password = configuration.WebApiDetails.ApiPassword
                 };
-                return ret;
             }
             catch (Exception ex)
             {

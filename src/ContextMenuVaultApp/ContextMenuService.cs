@@ -36,7 +36,7 @@ namespace ContextMenuVaultApp
                 if (response.IsSuccessStatusCode)
                 {
                     var content = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    JWTToken = (JsonConvert.DeserializeObject<string>(content));
+                    JWTToken = JsonConvert.DeserializeObject<string>(content);
                     logger?.Debug($"Web API UserLogin performed successfully");
                     return JWTToken;
                 }
@@ -106,7 +106,6 @@ namespace ContextMenuVaultApp
             try
             {
                 taskDetailLog.ActionItems = actionItems;
-                var json = JsonConvert.SerializeObject(taskDetailLog);
                 var request = CallApi("POST", "api/ContextMenu/PerformAction");
                 request.Content = new StringContent(JsonConvert.SerializeObject(taskDetailLog), Encoding.UTF8, "application/json");
                 var response = client.SendAsync(request).GetAwaiter().GetResult();
@@ -179,7 +178,7 @@ namespace ContextMenuVaultApp
 
         public static HttpRequestMessage CallApi(string method, string requestUri)
         {
-            HttpMethod httpMethod = (method == "Get" ? HttpMethod.Get : HttpMethod.Post);
+            HttpMethod httpMethod = method == "Get" ? HttpMethod.Get : HttpMethod.Post;
             var request = new HttpRequestMessage(httpMethod, ApiUrl + requestUri);
             request.Headers.Accept.Clear();
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
